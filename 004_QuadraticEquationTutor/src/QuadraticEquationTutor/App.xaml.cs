@@ -1,0 +1,5 @@
+using System.Windows;
+
+namespace QuadraticEquationTutor;
+
+public partial class App : Application;
