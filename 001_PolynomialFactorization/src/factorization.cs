@@ -1097,7 +1097,7 @@ namespace PolynomialFactorization
 
             var expanded = new MultiVariablePolynomial(terms);
             // quotient is filled by TryDivide. Both outputs are reset to null on failure.
-            if (!MultiVariablePolynomial.TryDivide(expanded, common, ref quotient))
+            if (!MultiVariablePolynomial.TryDivide(expanded, common, out quotient))
             {
                 common = null;
                 quotient = null;
@@ -1138,7 +1138,7 @@ namespace PolynomialFactorization
             Rational coefficientRoot = default;
             // The coefficient needs an exact rational nth root. For 4x²y⁴ with degree 2, the
             // coefficient root is 2.
-            if (!Rational.TryRationalNthRoot(monomial.Coefficient, rootDegree, ref coefficientRoot))
+            if (!Rational.TryRationalNthRoot(monomial.Coefficient, rootDegree, out coefficientRoot))
                 return false;
 
             var rootPowers = new List<(Symbolics, int)>();
@@ -1400,7 +1400,7 @@ namespace PolynomialFactorization
             if (discriminant < Rational.Zero) return false;
 
             Rational s = default;
-            if (!Rational.TryRationalSquareRoot(discriminant, ref s))
+            if (!Rational.TryRationalSquareRoot(discriminant, out s))
                 return false;
 
             // Despite its name, half holds 2, the divisor for (b2 ± s)/2.
@@ -1476,7 +1476,7 @@ namespace PolynomialFactorization
             if (discriminant < Rational.Zero) return false;
 
             Rational root = default;
-            if (!Rational.TryRationalSquareRoot(discriminant, ref root)) return false;
+            if (!Rational.TryRationalSquareRoot(discriminant, out root)) return false;
 
             // The roots give (x² - q1)(x² - q2). For 2x⁴ - 10x² + 8: the discriminant is 36, q1 =
             // 4 and q2 = 1, giving 2(x² - 4)(x² - 1).
@@ -1832,7 +1832,7 @@ namespace PolynomialFactorization
             result = null;
             if (polynomial.Terms.Count < 3 || polynomial.VariableCount < 2) return false;
 
-            Dictionary<string, int> degrees = polynomial.GetVariableDegrees();
+            IReadOnlyDictionary<string, int> degrees = polynomial.GetVariableDegrees();
             // If every letter has the same degree, no letter is the lowest.
             if (degrees.Values.Distinct().Count() < 2) return false;
 
@@ -2422,7 +2422,7 @@ namespace PolynomialFactorization
 
             result = null;
             // The placeholder must be a plain variable symbol.
-            if (placeholder.SymbolKind != SymbolKind.Variable) return false;
+            if (placeholder.SymbolKind != SymbolicsKind.Variable) return false;
 
             string name = placeholder.Name;
             // The inner expression needs two or more terms and must not contain the placeholder.
@@ -2498,7 +2498,7 @@ namespace PolynomialFactorization
 
             foreach (SubstitutionBlock block in used)
             {
-                if (block.Placeholder.SymbolKind != SymbolKind.Variable) return false;
+                if (block.Placeholder.SymbolKind != SymbolicsKind.Variable) return false;
                 if (block.Inner.Terms.Count < 2) return false;
                 // No inner expression may contain any used placeholder, so the order of
                 // substitution does not matter.

@@ -106,7 +106,7 @@ namespace Polynomial
             {
                 // π and e are Symbolics of another kind; only plain variables can become
                 // polynomial variables.
-                if (variable.SymbolKind != Symbolics.Kind.Variable)
+                if (variable.SymbolKind != SymbolicsKind.Variable)
                     throw new InvalidOperationException("π와 e는 일반적인 다항식 변수로 사용할 수 없습니다.");
                 return new Monomial(variable);
             }
@@ -139,7 +139,7 @@ namespace Polynomial
 
         private static Monomial FromPower(Power power)
         {
-            if (power.Exponent.Value is not Rational exponent)
+            if (power.Exponent is not Rational exponent)
                 throw new InvalidOperationException("단항식의 지수는 유리수여야 합니다.");
             // Only whole, non-negative exponents are allowed here, because the base is multiplied
             // that many times.
@@ -172,7 +172,7 @@ namespace Polynomial
             if (variable == null)
                 throw new ArgumentNullException(nameof(variable));
 
-            if (variable.SymbolKind != Symbolics.Kind.Variable)
+            if (variable.SymbolKind != SymbolicsKind.Variable)
                 throw new ArgumentException(
                     "Monomial에는 일반 변수만 사용할 수 있습니다.",
                     nameof(variable));

@@ -383,9 +383,9 @@ namespace Polynomial
         /// divides evenly. Irrational and complex roots are left out, and zero or constant
         /// polynomials give an empty list.
         /// </summary>
-        public List<(Rational root, int multiplicity)> FindAllRationalRoots()
+        public List<(Rational Root, int Multiplicity)> FindAllRationalRoots()
         {
-            List<(Rational root, int multiplicity)> roots = new List<(Rational root, int multiplicity)>();
+            List<(Rational Root, int Multiplicity)> roots = new List<(Rational Root, int Multiplicity)>();
 
             OneVariablePolynomial p = this;
             if (Degree == 1)
@@ -445,7 +445,7 @@ namespace Polynomial
         // Helper method to just get the roots without multiplicities
         public List<Rational> FindRationalRootsOnly()
         {
-            return FindAllRationalRoots().Select(r => r.root).ToList();
+            return FindAllRationalRoots().Select(r => r.Root).ToList();
         }
         /// <summary>
         /// Only coefficients are compared; Variable and Name are ignored. Trimming makes equal

@@ -11,7 +11,7 @@ namespace QuadraticEquationTutor;
 /// 완전제곱식 해법 결과. Message 는 실근이 없는 경우('허근 포함' 미체크)에만
 /// 채워지고, 나머지는 null 입니다.
 /// </summary>
-public sealed record CompleteSquareSolution(IReadOnlyList<QuadraticEquationStep> Steps, string? RootsLatex, string? Message);
+public sealed record CompleteSquareSolution(IReadOnlyList<QuadraticEquationStep> Steps, string? RootsLatex, string? Message = null);
 
 /// <summary>
 /// 완전제곱식을 만들어 이차방정식을 푸는 절차를 단계별로 보여 줍니다.
