@@ -50,7 +50,7 @@ public static class QuadraticFormulaSolver
         if (!isPerfectSquare || scaledD < 0)
             finalLatex = $"{variable}={LatexUtil.ConvertToPlusMinus(roots[0].ToLaTeX())}";
         else
-            finalLatex = $"{variable}={roots[0].ToLaTeX()},\\;{roots[1].ToLaTeX()}";
+            finalLatex = $"{variable}={roots[0].ToLaTeX()}" + (roots.Count > 1 ? $",\\;{roots[1].ToLaTeX()}" : "");
 
         // Returns before any step is pushed, so the step list is empty and no answer is given.
         if (scaledD < 0 && !includeComplexRoots)
@@ -109,9 +109,6 @@ public static class QuadraticFormulaSolver
                     if (a == (Rational)1)
                     {
                         Push($"={imag}", " ");
-                        // Only here is the answer replaced by the ± imaginary form; the other
-                        // complex paths keep the form built earlier.
-                        finalLatex = $"{variable}={imag}";
                     }
                     else Push($"=\\frac{{{imag}}}{{{aLatex}}}", " ");
                 }
