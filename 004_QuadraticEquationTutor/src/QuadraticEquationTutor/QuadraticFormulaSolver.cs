@@ -46,7 +46,7 @@ public static class QuadraticFormulaSolver
         // square still yields an integer imaginary part.
         bool isPerfectSquare = Integer.TryGetSquareRoot(BigInteger.Abs(scaledD), out var squareRoot);
         // Irrational or complex roots are written as one ± expression; otherwise the two rational
-        // roots are listed.
+        // roots are listed, a double root once.
         if (!isPerfectSquare || scaledD < 0)
             finalLatex = $"{variable}={LatexUtil.ConvertToPlusMinus(roots[0].ToLaTeX())}";
         else
