@@ -1,37 +1,8 @@
-using System.Reflection;
-using System.Reflection.Emit;
-using System.Runtime.Loader;
 using Polynomial;
 using PolynomialFactorization;
 
 namespace Tests
 {
-    /// <summary>
-    /// Linux has no WPF runtime, but Symbolics implements INumberSystem.ToCanvas, so loading it
-    /// resolves System.Windows.Controls.Canvas. This supplies an empty PresentationFramework
-    /// holding only that type name; nothing here ever calls ToCanvas.
-    /// </summary>
-    internal static class FactorizationTestsCanvasType
-    {
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Register()
-        {
-            if (OperatingSystem.IsWindows()) return;
-            AssemblyLoadContext.Default.Resolving += (context, name) =>
-            {
-                if (name.Name != "PresentationFramework") return null;
-                var builder = new PersistedAssemblyBuilder(
-                    new AssemblyName("PresentationFramework") { Version = name.Version }, typeof(object).Assembly);
-                builder.DefineDynamicModule("PresentationFramework")
-                    .DefineType("System.Windows.Controls.Canvas", TypeAttributes.Public).CreateType();
-                var image = new MemoryStream();
-                builder.Save(image);
-                image.Position = 0;
-                return context.LoadFromStream(image);
-            };
-        }
-    }
-
     public class FactorizationTests
     {
         // The same calls as Factor_Click in 005_BasicFactorizationApp/src/MainWindow.xaml.cs.

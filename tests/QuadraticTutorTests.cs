@@ -1,6 +1,3 @@
-using System.Reflection;
-using System.Reflection.Emit;
-using System.Runtime.Loader;
 using PolynomialEquation;
 using PolynomialFactorization;
 using QuadraticEquationTutor;
@@ -12,23 +9,6 @@ namespace Tests;
 /// </summary>
 public class QuadraticTutorTests
 {
-    // Symbolics (003) implements INumberSystem.ToCanvas from another assembly, so loading it needs
-    // PresentationFramework, which Linux lacks. An empty Canvas type in a generated assembly of
-    // that name lets the type load; nothing here draws.
-    [System.Runtime.CompilerServices.ModuleInitializer]
-    internal static void SupplyCanvasType()
-    {
-        AssemblyLoadContext.Default.Resolving += (context, name) =>
-        {
-            if (name.Name != "PresentationFramework") return null;
-            var builder = new PersistedAssemblyBuilder(new AssemblyName(name.Name) { Version = name.Version }, typeof(object).Assembly);
-            builder.DefineDynamicModule(name.Name).DefineType("System.Windows.Controls.Canvas", TypeAttributes.Public).CreateType();
-            string path = Path.Combine(Path.GetTempPath(), $"canvas-{Environment.ProcessId}-{Guid.NewGuid():N}.dll");
-            builder.Save(path);
-            return context.LoadFromAssemblyPath(path);
-        };
-    }
-
     // Solve_Click with 인수분해: null factored form when TryFactor fails.
     private static (string? Factored, string Roots, List<QuadraticEquationStep> Steps) Factor(string input)
     {
