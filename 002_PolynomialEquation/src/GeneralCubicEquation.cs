@@ -332,7 +332,10 @@ internal class GeneralCubicEquation :
         Rational scaledRadicand =
             CardanoDiscriminant * new Rational(729);
 
-        string discriminantTerm = Radical.Sqrt(scaledRadicand).ToLaTeX();
+        // D < 0 이면 sqrt(729D) = i*sqrt(-729D) 이므로 i를 앞에 붙인다.
+        string discriminantTerm = scaledRadicand < Rational.Zero
+            ? "i" + Radical.Sqrt(scaledRadicand.Negate()).ToLaTeX()
+            : Radical.Sqrt(scaledRadicand).ToLaTeX();
 
         string inner = positive
             ? qTerm + "+" + discriminantTerm
@@ -342,15 +345,16 @@ internal class GeneralCubicEquation :
     }
 
     /// <summary>
-    /// -2A over 6 equals the shift -A/3. It serves as the shift in the branch 1 and 2 numerators.
+    /// -2A over 6 equals the shift -A/3. It serves as the shift in the branch 1 and 2 numerators,
+    /// and is empty when A is zero.
     /// </summary>
     private string NegativeTwoA()
     {
-        return (-new Rational(2) * A).ToLaTeX();
+        return A.IsZero ? "" : (-new Rational(2) * A).ToLaTeX();
     }
 
     /// <summary>
-    /// An empty side is dropped without leaving a stray plus sign. A right side starting with " - "
+    /// An empty side is dropped without leaving a stray plus sign. A right side starting with "-"
     /// is appended as it is.
     /// </summary>
     private string Add(
@@ -363,7 +367,7 @@ internal class GeneralCubicEquation :
         if (string.IsNullOrEmpty(b))
             return a;
 
-        if (b.StartsWith(" - "))
+        if (b.StartsWith("-"))
             return a + b;
 
         return a + "+" + b;
@@ -422,10 +426,10 @@ internal class GeneralCubicEquation :
             string twoANegative =
                 NegativeTwoA();
 
-            // (3u + 3v - A)/3 equals -A/3 + u + v.
+            // (-A + 3u + 3v)/3 equals -A/3 + u + v. A zero A is left out.
             if (Branch == 0)
             {
-                return $@"\frac{{{uTerm}+{vTerm}-{A.ToLaTeX()}}}{{3}}";
+                return $@"\frac{{{(A.IsZero ? "" : (-A).ToLaTeX() + "+")}{uTerm}+{vTerm}}}{{3}}";
             }
 
             // omega·u + omegaBar·v equals -(u+v)/2 + i√3(u-v)/2. Writing it over 6 with the
