@@ -198,23 +198,22 @@ namespace PolynomialEquation
                 + alpha * gamma / 3
                 - beta * beta / 8;
 
-            // Negative values are clamped to zero, so Math.Sqrt never returns NaN here.
-            double sqrt =
-                Math.Sqrt(
-                    Math.Max(
-                        0.0,
-                        cubicR * cubicR / 4
-                        + p * p * p / 27));
+            // A negative value gives an imaginary square root and a complex z. m is still real, since
+            // -p/(3z) is then the conjugate of z, so only the real part of z - p/(3z) is kept.
+            Complex sqrt =
+                Complex.Sqrt(
+                    cubicR * cubicR / 4
+                    + p * p * p / 27);
 
-            double z =
-                CubeRoot(
-                    -cubicR / 2 + sqrt);
+            Complex z = sqrt.Imaginary == 0
+                ? CubeRoot(-cubicR / 2 + sqrt.Real)
+                : Complex.Pow(-cubicR / 2 + sqrt, 1.0 / 3.0);
 
             double m;
 
             // This guards the division by 3z below. A near-zero z takes the cube root of cubicR
             // instead.
-            if (Math.Abs(z) < 1e-14)
+            if (z.Magnitude < 1e-14)
             {
                 m =
                     -5 * alpha / 6
@@ -224,8 +223,7 @@ namespace PolynomialEquation
             {
                 m =
                     -5 * alpha / 6
-                    + z
-                    - p / (3 * z);
+                    + (z - p / (3 * z)).Real;
             }
 
             // The root is taken as a Complex so a negative alpha + 2m gives an imaginary value
@@ -311,24 +309,24 @@ namespace PolynomialEquation
 
             string a = A.ToLaTeX();
             string alpha = Alpha.ToLaTeX();
-            string beta = Beta.ToLaTeX();
+            string beta = (2 * Beta).ToLaTeX();
             string gamma = Gamma.ToLaTeX();
             string rootOfCube = ResolventRootLaTeX();
 
             // This is the LaTeX for sqrt(alpha + 2m), where m is the chosen resolvent root.
             string p =
                 "\\sqrt{"
-                + Add(alpha, "2" + rootOfCube)
+                + Add(alpha, "2(" + rootOfCube + ")")
                 + "}";
 
             string root1 =
-                $"\\sqrt{{-(3{alpha}+2{rootOfCube}+\\frac{{2{beta}}}{{{p}}})}}";
+                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}+\\frac{{{beta}}}{{{p}}})}}";
 
             string root2 =
-                $"\\sqrt{{-(3{alpha}+2{rootOfCube}-\\frac{{2{beta}}}{{{p}}})}}";
+                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}-\\frac{{{beta}}}{{{p}}})}}";
 
             string shift =
-                "\\frac{-" + a + "}{4}";
+                (-A / new Rational(4)).ToLaTeX();
 
             // The shift is omitted when A renders as "0".
             if (a != "0")
@@ -511,12 +509,12 @@ namespace PolynomialEquation
             /*
              * Ferrari 공식의 resolvent cubic:
              *
-             * m^3 - (alpha / 2) m^2 - gamma m + (alpha gamma / 2 - beta^2 / 8) = 0
+             * m^3 + (5 alpha / 2) m^2 + (2 alpha^2 - gamma) m + (alpha^3 / 2 - alpha gamma / 2 - beta^2 / 8) = 0
              */
-            Rational cubicB = -Alpha / new Rational(2);
-            Rational cubicC = -Gamma;
+            Rational cubicB = new Rational(5) * Alpha / new Rational(2);
+            Rational cubicC = new Rational(2) * Alpha * Alpha - Gamma;
             Rational cubicD =
-                Alpha * Gamma / new Rational(2)
+                Alpha * Alpha * Alpha / new Rational(2) - Alpha * Gamma / new Rational(2)
                 - Beta * Beta / new Rational(8);
 
             List<INumberSystem> cubicRoots =
