@@ -1,7 +1,3 @@
-using System.Reflection;
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
-using System.Runtime.Loader;
 using NumberSystem;
 using Polynomial;
 using PolynomialEquation;
@@ -11,32 +7,6 @@ namespace Tests;
 
 public class EquationSolverTests
 {
-    /// <summary>
-    /// Linux has no WPF runtime, and a project type implementing INumberSystem (whose ToCanvas
-    /// returns a Canvas) fails to load without it. This supplies empty Canvas and Brush types so
-    /// that those types load; nothing here draws.
-    /// </summary>
-    [ModuleInitializer]
-    internal static void SupplyWpfTypeNames()
-    {
-        AssemblyLoadContext.Default.Resolving += (context, name) =>
-        {
-            string? type = name.Name switch
-            {
-                "PresentationFramework" => "System.Windows.Controls.Canvas",
-                "PresentationCore" => "System.Windows.Media.Brush",
-                _ => null
-            };
-            if (type == null) return null;
-            var builder = new PersistedAssemblyBuilder(new AssemblyName(name.Name!) { Version = name.Version }, typeof(object).Assembly);
-            builder.DefineDynamicModule(name.Name!).DefineType(type, TypeAttributes.Public).CreateType();
-            var stream = new MemoryStream();
-            builder.Save(stream);
-            stream.Position = 0;
-            return context.LoadFromStream(stream);
-        };
-    }
-
     private static OneVariablePolynomial P(params int[] ascending)
         => new(ascending.Select(c => new Rational(c)).ToArray());
 
