@@ -50,8 +50,9 @@ namespace Polynomial
             if (string.IsNullOrWhiteSpace(text))
                 throw new FormatException("단항식 문자열이 비어 있습니다.");
 
-            // Whitespace and '*' are removed everywhere, so "3 * x * y^2" parses the same as
-            // "3xy^2".
+            // Each factor between '*' is read on its own and the factors are multiplied, so
+            // "2*-3x" gives -6x and "3 * x * y^2" parses the same as "3xy^2".
+            if (text.Contains('*')) return text.Split('*').Select(ParseExtended).Aggregate((a, b) => a.Multiply(b));
             string source = new string(text.Where(c => !char.IsWhiteSpace(c) && c != '*').ToArray());
             if (source.Length == 0) throw new FormatException("올바른 단항식이 아닙니다.");
 
@@ -87,12 +88,12 @@ namespace Polynomial
             var factors = new List<(Symbolics Variable, int Power)>();
             while (pos < source.Length)
             {
-                // A name starts with a letter or underscore and runs over every following letter,
-                // digit or underscore, so "ab2" is a single variable name.
+                // A name starts with a letter or underscore and runs over the digits or underscores
+                // that follow, so "xy" is x times y while "x1" is a single variable name.
                 if (!char.IsLetter(source[pos]) && source[pos] != '_')
                     throw new FormatException($"변수 이름이 필요한 위치입니다: '{source[pos]}' (위치 {pos})");
                 int start = pos++;
-                while (pos < source.Length && (char.IsLetterOrDigit(source[pos]) || source[pos] == '_')) pos++;
+                while (pos < source.Length && (char.IsDigit(source[pos]) || source[pos] == '_')) pos++;
                 string variableName = source[start..pos];
                 int power = 1;
                 if (pos < source.Length && source[pos] == '^')
