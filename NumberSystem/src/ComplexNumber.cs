@@ -88,6 +88,8 @@ namespace NumberSystem
             return $"\\frac{{{scaled.ToLaTeX()}}}{{{lcm}}}";
         }
 
+        public override string ToString() => ToLaTeX();
+
         public Canvas ToCanvas(double fontSize = 24, double padding = 4)
             => LaTexRenderer.Render(ToLaTeX(), fontSize, padding);
     }

@@ -36,6 +36,8 @@ namespace NumberSystem
 
         public string ToLaTeX() => Expansion.Of(this).ToLaTeX();
 
+        public override string ToString() => ToLaTeX();
+
         public Canvas ToCanvas(double fontSize = 24, double padding = 4)
             => LaTexRenderer.Render(ToLaTeX(), fontSize, padding);
 

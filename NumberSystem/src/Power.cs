@@ -50,6 +50,8 @@ namespace NumberSystem
             return $"{@base}^{{{Exponent.ToLaTeX()}}}";
         }
 
+        public override string ToString() => ToLaTeX();
+
         public Canvas ToCanvas(double fontSize = 24, double padding = 4)
             => LaTexRenderer.Render(ToLaTeX(), fontSize, padding);
 
