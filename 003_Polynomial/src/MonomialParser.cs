@@ -53,7 +53,7 @@ namespace Polynomial
             // Each factor between '*' is read on its own and the factors are multiplied, so
             // "2*-3x" gives -6x and "3 * x * y^2" parses the same as "3xy^2".
             if (text.Contains('*')) return text.Split('*').Select(ParseExtended).Aggregate((a, b) => a.Multiply(b));
-            string source = new string(text.Where(c => !char.IsWhiteSpace(c) && c != '*').ToArray());
+            string source = new string(text.Where(c => !char.IsWhiteSpace(c)).ToArray());
             if (source.Length == 0) throw new FormatException("올바른 단항식이 아닙니다.");
 
             int pos = 0;

@@ -70,9 +70,10 @@ namespace NumberSystem
             string im = imaginary.ToLaTeX();
             im = im == "1" ? "i" : im == "-1" ? "-i"
                 : Expansion.Of(imaginary).TermCount > 1 ? $"\\left({im}\\right)i" : im + "i";
-            if (Real.IsZero)
+            INumberSystem real = Real.Simplify();
+            if (real.IsZero)
                 return im;
-            return Real.Simplify().ToLaTeX() + (im.StartsWith('-') ? "" : "+") + im;
+            return real.ToLaTeX() + (im.StartsWith('-') ? "" : "+") + im;
         }
 
         /// <summary>

@@ -52,8 +52,6 @@ namespace NumberSystem
             };
         }
 
-        private static readonly Rational Half = Radical.Half;
-
         // Insertion order is kept, so a sum that arrives ordered stays in that order.
         private readonly List<Term> _terms = new();
 
@@ -121,7 +119,7 @@ namespace NumberSystem
                     result = result.Times(@base);
                 return result;
             }
-            if (exponent == Half && @base.ToNumber() is Rational radicand)
+            if (exponent == Radical.Half && @base.ToNumber() is Rational radicand)
             {
                 if (radicand.Sign < 0)
                     throw new ArgumentException("음수의 제곱근은 실수가 아닙니다.");
@@ -235,7 +233,7 @@ namespace NumberSystem
         {
             var factors = new List<INumberSystem>();
             if (!term.Radicand.IsOne)
-                factors.Add(new Power(new Rational(term.Radicand), Half));
+                factors.Add(new Power(new Rational(term.Radicand), Radical.Half));
             foreach (var (atom, exponent) in term.Atoms.Values)
                 factors.Add(exponent == 1 ? atom : new Power(atom, exponent));
             if (!term.Coefficient.IsOne || factors.Count == 0)

@@ -43,7 +43,7 @@ namespace NumberSystem
         internal string RawLaTeX()
         {
             string @base = Base.ToLaTeX();
-            if (Exponent is Rational { Numerator.IsOne: true, Denominator: var d } && d == 2)
+            if (Radical.Half.Equals(Exponent))
                 return $"\\sqrt{{{@base}}}";
             if (Base is not Rational { IsNegative: false, Denominator.IsOne: true } && @base.Length > 1)
                 @base = $"\\left({@base}\\right)";

@@ -38,8 +38,9 @@ namespace NumberSystem
     {
         public static bool TryGetRational(INumberSystem value, out Rational rational)
         {
-            rational = value.Simplify() as Rational ?? Rational.Zero;
-            return value.Simplify() is Rational;
+            INumberSystem simplified = value.Simplify();
+            rational = simplified as Rational ?? Rational.Zero;
+            return simplified is Rational;
         }
 
         /// <summary>
