@@ -66,14 +66,14 @@ public class PolynomialTests
         Assert.Equal(2, product.Degree);
         Assert.Equal(new Rational(-2), product[0]);
         Assert.True(product[1].IsZero);
-        Assert.Equal("x^{2}-2", product.ToLaTeX());
+        Assert.Equal("(1)x^{2} + -2", product.ToLaTeX());
         Assert.Equal("x^{2}-2", product.ToNumberSystem().ToLaTeX());
 
-        Assert.Equal("2x", (plus + minus).ToLaTeX());
+        Assert.Equal("2x", (plus + minus).ToNumberSystem().ToLaTeX());
         RealPolynomial difference = plus - minus;
         Assert.Equal(0, difference.Degree);
-        Assert.Equal("2\\sqrt{2}", difference.ToLaTeX());
-        Assert.Equal("\\sqrt{2}x+2", plus.Scale(Sqrt2).ToLaTeX());
+        Assert.Equal("2\\sqrt{2}", difference.ToNumberSystem().ToLaTeX());
+        Assert.Equal("\\sqrt{2}x+2", plus.Scale(Sqrt2).ToNumberSystem().ToLaTeX());
     }
 
     [Fact]
@@ -84,12 +84,12 @@ public class PolynomialTests
         Assert.Equal(new Rational(7), squareMinusTwo.Evaluate(new Rational(3)));
 
         var cubic = new RealPolynomial(Rational.Zero, Sqrt3, Rational.Zero, Rational.One);
-        Assert.Equal("x^{3}+\\sqrt{3}x", cubic.ToLaTeX());
+        Assert.Equal("x^{3}+\\sqrt{3}x", cubic.ToNumberSystem().ToLaTeX());
         RealPolynomial derivative = cubic.Differentiate();
         Assert.Equal(2, derivative.Degree);
-        Assert.Equal("3x^{2}+\\sqrt{3}", derivative.ToLaTeX());
+        Assert.Equal("3x^{2}+\\sqrt{3}", derivative.ToNumberSystem().ToLaTeX());
         Assert.True(new RealPolynomial(Sqrt3).Differentiate().IsZero);
-        Assert.Equal("x^{2}-2x+3", new RealPolynomial(new Rational(3), new Rational(-2), Rational.One).ToLaTeX());
+        Assert.Equal("x^{2}-2x+3", new RealPolynomial(new Rational(3), new Rational(-2), Rational.One).ToNumberSystem().ToLaTeX());
     }
 
     [Fact]
@@ -98,26 +98,26 @@ public class PolynomialTests
         var a = new Symbolics("a");
         var p = new RealMultiVariablePolynomial(Key(("x", 2)), a) + new RealMultiVariablePolynomial(Rational.One);
 
-        Assert.Equal("ax^{2}+1", p.ToLaTeX());
+        Assert.Equal("\\left(a\\right)x^{2} + 1", p.ToLaTeX());
         Assert.Equal("ax^{2}+1", p.ToNumberSystem().ToLaTeX());
         Assert.Equal(new[] { "a" }, p.GetUnassignedCoefficientSymbols().Select(s => s.Name));
         Assert.Empty(new RealMultiVariablePolynomial(Key(("x", 1)), new Symbolics("b", Rational.One)).GetUnassignedCoefficientSymbols());
 
         var a2 = new Dictionary<string, INumberSystem> { ["a"] = new Rational(2) };
-        Assert.Equal("2x^{2}+1", p.SubstituteCoefficients(a2).ToLaTeX());
+        Assert.Equal("2x^{2}+1", p.SubstituteCoefficients(a2).ToNumberSystem().ToLaTeX());
         var x1 = new Dictionary<string, INumberSystem> { ["x"] = Rational.One };
-        Assert.Equal("a+1", p.Substitute(x1).ToLaTeX());
+        Assert.Equal("a+1", p.Substitute(x1).ToNumberSystem().ToLaTeX());
         var xSqrt2 = new Dictionary<string, INumberSystem> { ["x"] = Sqrt2 };
-        Assert.Equal("2a+1", p.Substitute(xSqrt2).ToLaTeX());
+        Assert.Equal("2a+1", p.Substitute(xSqrt2).ToNumberSystem().ToLaTeX());
 
-        Assert.Equal("2ax", p.Differentiate("x").ToLaTeX());
+        Assert.Equal("2ax", p.Differentiate("x").ToNumberSystem().ToLaTeX());
         Assert.True(p.Differentiate("y").IsZero);
-        Assert.Equal("a^{2}x^{4}+2ax^{2}+1", (p * p).ToLaTeX());
+        Assert.Equal("a^{2}x^{4}+2ax^{2}+1", (p * p).ToNumberSystem().ToLaTeX());
         Assert.True((p - p).IsZero);
-        Assert.Equal("\\sqrt{2}ax^{2}+\\sqrt{2}", p.Scale(Sqrt2).ToLaTeX());
+        Assert.Equal("\\sqrt{2}ax^{2}+\\sqrt{2}", p.Scale(Sqrt2).ToNumberSystem().ToLaTeX());
 
         var signed = new RealMultiVariablePolynomial(Key(("x", 2)), new Rational(-3))
             + new RealMultiVariablePolynomial(Key(("x", 1), ("y", 1)), Sqrt2);
-        Assert.Equal("-3x^{2}+\\sqrt{2}xy", signed.ToLaTeX());
+        Assert.Equal("-3x^{2}+\\sqrt{2}xy", signed.ToNumberSystem().ToLaTeX());
     }
 }

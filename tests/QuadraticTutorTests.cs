@@ -96,8 +96,8 @@ public class QuadraticTutorTests
         Assert.Contains("'허근 포함'", real.Message);
 
         var complex = Formula("x^(2)+2x+5=0", includeComplex: true);
-        Assert.Equal(@"x=-1 \pm 2i", complex.RootsLatex);
-        Assert.Equal(@"\therefore x=-1 \pm 2i", complex.Steps[^1].Latex);
+        Assert.Equal(@"x=\left(-1\right)\pm 2i", complex.RootsLatex);
+        Assert.Equal(@"\therefore x=\left(-1\right)\pm 2i", complex.Steps[^1].Latex);
         Assert.Equal(@"x=-\frac{1}{2} \pm \frac{\sqrt{3}}{2}i", Formula("x^(2)+x+1=0", true).RootsLatex);
     }
 

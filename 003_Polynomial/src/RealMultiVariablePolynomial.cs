@@ -313,8 +313,14 @@ namespace Polynomial
         {
             if (IsZero) return "0";
 
-            // The sum from ToNumberSystem is written in the student's form, as ax^{2}+1.
-            return ToNumberSystem().ToLaTeX();
+            List<string> parts = new List<string>();
+            foreach (KeyValuePair<MonomialKey, INumberSystem> term in OrderedTerms())
+            {
+                string monomial = ToMonomialLaTeX(term.Key);
+                if (monomial.Length == 0) parts.Add(term.Value.ToLaTeX());
+                else parts.Add("\\left(" + term.Value.ToLaTeX() + "\\right)" + monomial);
+            }
+            return string.Join(" + ", parts);
         }
 
         private IEnumerable<KeyValuePair<MonomialKey, INumberSystem>> OrderedTerms()
@@ -324,6 +330,14 @@ namespace Polynomial
             return _terms
                 .OrderByDescending(term => term.Key.TotalDegree)
                 .ThenBy(term => term.Key.ToString(), StringComparer.Ordinal);
+        }
+
+        private static string ToMonomialLaTeX(MonomialKey key)
+        {
+            if (key.Powers.Count == 0) return string.Empty;
+            // Exponents go in braces so that multi-digit values render whole, as in x^{12}.
+            // Factors follow the ordinal variable order.
+            return string.Concat(key.Powers.Select(pair => pair.Value == 1 ? pair.Key : $"{pair.Key}^{{{pair.Value}}}"));
         }
     }
 }

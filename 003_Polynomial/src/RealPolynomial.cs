@@ -242,10 +242,35 @@ namespace Polynomial
 
         public string ToLaTeX()
         {
+            // Without this check, the zero polynomial would produce an empty string, because the
+            // loop skips every zero coefficient.
             if (IsZero) return "0";
 
-            // The sum from ToNumberSystem is written in the student's form, as x^{2}-2.
-            return ToNumberSystem().ToLaTeX();
+            StringBuilder result = new StringBuilder();
+            bool needsPlus = false;
+
+            // Terms are emitted from the highest degree down. needsPlus puts " + " only between
+            // emitted terms, so negatives appear as "+ (-2)x".
+            for (int degreeValue = Degree; degreeValue >= 0; degreeValue--)
+            {
+                INumberSystem coefficient = _coefficients[degreeValue];
+                if (coefficient.IsZero) continue;
+
+                if (needsPlus) result.Append(" + ");
+                string coefficientText = coefficient.ToLaTeX();
+
+                if (degreeValue == 0) result.Append(coefficientText);
+                else
+                {
+                    result.Append("(").Append(coefficientText).Append(")");
+                    result.Append(Variable);
+                    // Braces keep multi-digit exponents whole, as in x^{10}.
+                    if (degreeValue > 1) result.Append("^{").Append(degreeValue).Append("}");
+                }
+                needsPlus = true;
+            }
+
+            return result.ToString();
         }
 
         public override string ToString()

@@ -109,6 +109,9 @@ public static class QuadraticFormulaSolver
                     if (a == (Rational)1)
                     {
                         Push($"={imag}", " ");
+                        // Only here is the answer replaced by the ± imaginary form; the other
+                        // complex paths keep the form built earlier.
+                        finalLatex = $"{variable}={imag}";
                     }
                     else Push($"=\\frac{{{imag}}}{{{aLatex}}}", " ");
                 }
