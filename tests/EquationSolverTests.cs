@@ -71,12 +71,22 @@ public class EquationSolverTests
         Assert.Equal(@"1+\sqrt[3]{2}", pure[0].ToLaTeX());
         Assert.Equal(@"1-\frac{\sqrt[3]{2}}{2}+\frac{i\sqrt{3}\sqrt[3]{2}}{2}", pure[1].ToLaTeX());
         Assert.Equal(0, P(-3, 3, -3, 1).EvaluateDouble(pure[0].ToDouble()), 9);
+
+        // One real root: branch 0 takes the real cube root, also of a negative -q/2+√D or -q.
+        Assert.Equal(-2.1038034, EquationSolver.SolveEquation(P(3, -3, 0, 1))[0].ToDouble(), 6);
+        Assert.Equal(-Math.Cbrt(2), EquationSolver.SolveEquation(P(2, 0, 0, 1))[0].ToDouble(), 9);
     }
 
     [Fact]
     public void SolvesQuarticByRationalRootsAndTwoQuadratics()
     {
         Assert.Equal(new[] { "1", "2", "-1", "-2" }, LaTeX(EquationSolver.SolveEquation(P(4, 0, -5, 0, 1))));
+        // (2x^2+1)(x^2+x+1): a leading coefficient other than 1.
+        Assert.Equal(new[] { @"-\frac{1}{2}+\frac{\sqrt{3}}{2}i", @"-\frac{1}{2}-\frac{\sqrt{3}}{2}i", @"\frac{\sqrt{2}}{2}i", @"-\frac{\sqrt{2}}{2}i" },
+            LaTeX(EquationSolver.SolveEquation(P(1, 1, 3, 2, 2))));
+        // A biquadratic whose discriminant 12 is not a square.
+        Assert.Equal(new[] { @"\sqrt{2+\sqrt{3}}", @"-\sqrt{2+\sqrt{3}}", @"\sqrt{2-\sqrt{3}}", @"-\sqrt{2-\sqrt{3}}" },
+            LaTeX(EquationSolver.SolveEquation(P(1, 0, -4, 0, 1))));
 
         var p = P(1, 0, -3, 0, 1);
         var roots = EquationSolver.SolveEquation(p);

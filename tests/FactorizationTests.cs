@@ -43,6 +43,12 @@ namespace Tests
             AssertFactors("x^(3)-1", "\\left(x-1\\right)", "\\left(x^{2}+x+1\\right)");
             AssertFactors("2x^(2)+4x", "2x", "\\left(x+2\\right)");
             Assert.StartsWith("2x", Factor("2x^(2)+4x").Result!.ToLaTeX());
+
+            // A factor of -1 is written first, as a sign.
+            Assert.Equal("-\\left(x^{2}+1\\right)\\left(x^{2}-2\\right)", Factor("-x^(4)+x^(2)+2").Result!.ToLaTeX());
+            var negative = Factor("-2x^(4)+10x^(2)-8");
+            Assert.Equal("=-2\\left(x^{2}-1\\right)\\left(x^{2}-4\\right)", negative.Lines[2].Latex);
+            Assert.StartsWith("-2\\left(", negative.Result!.ToLaTeX());
         }
 
         [Fact]
@@ -77,6 +83,7 @@ namespace Tests
             var prime = Factor("x^(2)+1");
             Assert.False(prime.IsFactored);
             Assert.NotNull(prime.Result);
+            Assert.Equal("-1", Factor("-1").Result!.ToLaTeX());
 
             // No product: the window shows input=0.
             var zero = Factor("x-x");

@@ -38,6 +38,7 @@ public class PolynomialTests
         Assert.Equal("6x", Terms(MultiVariablePolynomial.Parse("2*3x")));
         Assert.Equal("-x+3", MultiVariablePolynomial.Parse("x*-1 + 3").ToLaTeX());
         Assert.Equal("\\frac{1}{2}x-\\frac{3}{4}", MultiVariablePolynomial.Parse("1/2x-3/4").ToLaTeX());
+        Assert.Equal("2\\cdot 3x", OriginalExpression.Parse("2(3)x").Latex);
     }
 
     [Fact]

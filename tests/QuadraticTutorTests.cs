@@ -77,6 +77,7 @@ public class QuadraticTutorTests
         var odd = Formula("x^(2)+x-1=0");
         Assert.Equal(@"x=-\frac{1}{2} \pm \frac{\sqrt{5}}{2}", odd.RootsLatex);
         Assert.DoesNotContain(odd.Steps, s => s.Latex.Contains("b'"));
+        Assert.Equal(@"a \pm b \pm c", LatexUtil.ConvertToPlusMinus("a+b-c"));
     }
 
     [Fact]

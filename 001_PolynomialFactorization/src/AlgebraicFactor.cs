@@ -70,9 +70,10 @@ namespace PolynomialFactorization
             if (single is null)
                 return PolynomialBase.Terms.Count == 0 ? "0" : "\\left(" + PolynomialBase.ToLaTeX() + "\\right)";
 
-            // A bare -1 base with exponent 1 renders as a sign only, so it prefixes whatever
-            // follows. With a higher exponent, ToLaTeX writes "-1" instead.
-            if (IsMinusOneConstant(single))
+            // A bare -1 monomial base with exponent 1 renders as a sign only, so it prefixes
+            // whatever follows; products put it first. A -1 polynomial base is an input left
+            // unfactored and stays -1. With a higher exponent, ToLaTeX writes "-1" instead.
+            if (MonomialBase is not null && IsMinusOneConstant(single))
                 return "-";
 
             return single.ToLaTeX();

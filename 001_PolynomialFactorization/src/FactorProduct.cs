@@ -57,17 +57,19 @@ public sealed class FactorProduct
             }
         }
 
-        //  Add a stable copy of the factor.
+        //  Add a stable copy of the factor. A bare -1 goes first, since it renders as a sign
+        //  that prefixes the factors after it.
+        int index = factor.ToLaTeX() == "-" ? 0 : _factors.Count;
         if (factor.IsMonomial)
         {
-            _factors.Add(
+            _factors.Insert(index,
                 new AlgebraicFactor(
                     factor.MonomialBase,
                     factor.Exponent));
         }
         else
         {
-            _factors.Add(
+            _factors.Insert(index,
                 new AlgebraicFactor(
                     factor.PolynomialBase,
                     factor.Exponent));

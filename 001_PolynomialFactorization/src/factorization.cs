@@ -2747,7 +2747,9 @@ namespace PolynomialFactorization
                     AlgebraicFactor scaled = factor.IsMonomial
                         ? new AlgebraicFactor(factor.MonomialBase, factor.Exponent * exponent)
                         : new AlgebraicFactor(factor.PolynomialBase, factor.Exponent * exponent);
-                    next.Add(new TraceTerm(scaled, item.Node.Children[i]));
+                    // A bare -1 renders as a sign only, so it goes to the front, where it prefixes
+                    // the other factors: 2(-x⁴ + 5x² - 4) opens to -2(x² - 1)(x² - 4).
+                    next.Insert(scaled.ToLaTeX() == "-" ? 0 : next.Count, new TraceTerm(scaled, item.Node.Children[i]));
                 }
             }
             return next;

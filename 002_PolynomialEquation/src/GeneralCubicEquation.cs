@@ -30,8 +30,8 @@ internal class GeneralCubicEquation :
     /// positive and negative use a 1e-12 tolerance.
     /// </summary>
     public bool IsZero => Math.Abs(ToComplexDouble().Magnitude) < 1e-12;
-    public bool IsOne => Math.Abs(ToComplexDouble().Magnitude) == 1;
-    public bool IsMinusOne => Math.Abs(ToComplexDouble().Magnitude) == 1 && ToComplexDouble().Real < 0;
+    public bool IsOne => ToComplexDouble() == Complex.One;
+    public bool IsMinusOne => ToComplexDouble() == -Complex.One;
     public bool IsPositive => Math.Abs(ToComplexDouble().Imaginary) < 1e-12 && ToComplexDouble().Real > 0;
     public bool IsNegative => Math.Abs(ToComplexDouble().Imaginary) < 1e-12 && ToComplexDouble().Real < 0;
 
@@ -219,13 +219,11 @@ internal class GeneralCubicEquation :
             -Math.Sqrt(3.0) / 2.0);
 
         // p ≈ 0이면 Cardano 공식의 sqrt(D) - q/2 가 수치적으로 불안정해진다.
-        // 이 경우는 x³ + q = 0 형태이므로 x = -q^(1/3) 을 standard branch로 사용한다.
+        // 이 경우는 x³ + q = 0 형태이므로 실수 세제곱근 x = ∛(-q) 를 standard branch로 사용한다.
         if (Math.Abs(p) < 1e-15)
         {
             Complex wholeCubeRoot =
-                Complex.Pow(
-                    new Complex(-q, 0.0),
-                    1.0 / 3.0);
+                Math.Cbrt(-q);
 
             return Branch switch
             {
@@ -236,13 +234,15 @@ internal class GeneralCubicEquation :
         }
 
         // s is the principal square root, which is purely imaginary when D < 0. In that case u is
-        // complex even when all three roots are real.
+        // complex even when all three roots are real. With D >= 0, u is the real cube root, so
+        // branch 0 is the real root.
         Complex s =
             Complex.Sqrt(
                 new Complex(D, 0.0));
 
-        Complex u =
-            Complex.Pow(
+        Complex u = D >= 0
+            ? Math.Cbrt(-q / 2.0 + s.Real)
+            : Complex.Pow(
                 new Complex(-q / 2.0, 0.0) + s,
                 1.0 / 3.0);
 

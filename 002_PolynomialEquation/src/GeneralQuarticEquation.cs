@@ -378,7 +378,7 @@ namespace PolynomialEquation
             INumberSystem sqrtDisc = Radical.Sqrt(discriminant);
             Rational negAlpha = Alpha.Negate();
 
-            Rational z1, z2;
+            INumberSystem z1, z2;
             if (sqrtDisc is Rational r)
             {
                 // Example: x^4 - 5x^2 + 4 has Alpha=-5, Gamma=4 and discriminant 9, so z1 =
@@ -388,16 +388,17 @@ namespace PolynomialEquation
             }
             else
             {
-                // Only a rational square root of the discriminant is handled here; anything else
-                // throws.
-                throw new InvalidOperationException("쌍이차식의 판별식 제곱근이 유리수가 아닙니다.");
+                // An irrational square root leaves z1 and z2 as sums. Example: x^4 - 4x^2 + 1 has
+                // discriminant 12, so z1 = 2+√3 and z2 = 2-√3.
+                z1 = new NumberProduct(new Rational(1, 2), new NumberSum(negAlpha, sqrtDisc)).Simplify();
+                z2 = new NumberProduct(new Rational(1, 2), new NumberSum(negAlpha, sqrtDisc.Negate())).Simplify();
             }
 
             // z1, z2에서 4개의 근: ±√z1, ±√z2
             // LaTeX로 출력: ±sqrt(z) 또는 ±sqrt(-z)i 형태
             string s1, s2, t1, t2;
             // A negative z is written as a purely imaginary pair, ±sqrt(-z)i.
-            if (z1 >= Rational.Zero)
+            if (!z1.IsNegative)
             {
                 string z1Str = z1.ToLaTeX();
                 s1 = $"\\sqrt{{{z1Str}}}";
@@ -410,7 +411,7 @@ namespace PolynomialEquation
                 s2 = $"-\\sqrt{{{neg1}}}i";
             }
 
-            if (z2 >= Rational.Zero)
+            if (!z2.IsNegative)
             {
                 string z2Str = z2.ToLaTeX();
                 t1 = $"\\sqrt{{{z2Str}}}";
@@ -548,7 +549,7 @@ namespace PolynomialEquation
                 }
                 else
                 {
-                    if (root.IsExact)
+                    if (root.IsExact && 2 * root.ToDouble() + Alpha.ToDouble() > 0)
                         return root.ToLaTeX();
                 }
             }
@@ -631,7 +632,7 @@ namespace PolynomialEquation
             HashCode.Combine(A, B, C, D, Branch);
 
         /// <summary>
-        /// a x⁴ + b x³ + c x² + d x + e = 0 을 두 유리계수 이차식의 곱 qc(x)*qs(x)로
+        /// a x⁴ + b x³ + c x² + d x + e = 0 을 두 유리계수 monic 이차식의 곱 a*qc(x)*qs(x)로
         /// 나눌 수 있으면 true와 그 두 이차식을 out으로, 아니면 false와 null을 반환한다.
         /// </summary>
         public static bool TryFactorIntoQuadratics(
@@ -650,15 +651,17 @@ namespace PolynomialEquation
             if (polynomial.Degree != 4)
                 return false;
 
+            // The coefficients are divided by a, since the two factors are monic; the candidates
+            // still come from the unscaled constant and leading coefficients.
             Rational a = polynomial[4];
-            Rational b = polynomial[3];
-            Rational c = polynomial[2];
-            Rational d = polynomial[1];
-            Rational e = polynomial[0];
+            Rational b = polynomial[3] / a;
+            Rational c = polynomial[2] / a;
+            Rational d = polynomial[1] / a;
+            Rational e = polynomial[0] / a;
 
             // Each candidate k is the constant of the first factor, and l = e/k makes k·l = e.
             List<Rational> candidates =
-                FindRationalCandidates(e, a);
+                FindRationalCandidates(polynomial[0], a);
 
             foreach (Rational k in candidates)
             {

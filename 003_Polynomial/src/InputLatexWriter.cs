@@ -55,9 +55,10 @@ namespace Polynomial
             string right = Write(p.Right);
             // 두 번째 항이 음수(-3x^2 등)일 때 y-3x^2 처럼 붙어 보이지 않게 괄호로 감쌉니다.
             if (p.Right is NegateNode) right = "(" + right + ")";
-            // The dot is used only for an explicit '*' before a numeric-looking factor, because
-            // "2*3" printed as "23" would read as one number. "2*x" still prints as "2x".
-            string op = p.IsExplicit && LooksNumeric(p.Right) ? MultiplyLatex : string.Empty;
+            // The dot is used only for an explicit '*' or a numeric-looking left factor before a
+            // numeric-looking factor, because "2*3" or "2(3)" printed as "23" would read as one
+            // number. "2*x" still prints as "2x".
+            string op = (p.IsExplicit || LooksNumeric(p.Left)) && LooksNumeric(p.Right) ? MultiplyLatex : string.Empty;
             return left + op + right;
         }
 

@@ -34,7 +34,7 @@ namespace Polynomial
         public int Degree => _powers.Values.Sum();
 
         public bool IsZero => Coefficient.IsZero;
-        public bool IsOne => Coefficient.IsOne && Degree == 0;
+        public bool IsOne => Coefficient.IsOne && IsConstant;
         /// <summary>
         /// Constant means there are no variable entries; cancelled exponents are removed, so x·x^-1
         /// becomes constant.
@@ -598,7 +598,7 @@ namespace Polynomial
 
             var result = new StringBuilder();
 
-            if (Coefficient == -Rational.One)
+            if (Coefficient == -Rational.One && !IsConstant)
                 result.Append("-");
             else if (Coefficient != Rational.One || IsConstant)
                 result.Append(Coefficient.ToString());
@@ -625,7 +625,7 @@ namespace Polynomial
 
             var result = new StringBuilder();
 
-            if (Coefficient == -Rational.One)
+            if (Coefficient == -Rational.One && !IsConstant)
                 result.Append("-");
             else if (Coefficient != Rational.One || IsConstant)
                 result.Append(Coefficient.ToLaTeX());

@@ -45,7 +45,7 @@ public static class MonomialTools
         var list = monomials.Where(x => x is not null && !x.IsZero).ToList();
         if (list.Count == 0) return new Monomial(Rational.Zero);
 
-        var acc = list[0];
+        var acc = list[0].Abs();
         for (var i = 1; i < list.Count; i++)
         {
             acc = GCD(acc, list[i]);
