@@ -24,13 +24,13 @@ public static class OneVariableFactorization
         if (!PolynomialTools.TryGetSingleVariable(
             polynomial,
             out Symbolics variable,
-            out int exponent))
+            out int degree))
         {
             return false;
         }
 
         //  Must have plain degree at least two.
-        if (exponent < 2)
+        if (degree < 2)
             return false;
 
         //  Convert to OneVariablePolynomial.
@@ -221,12 +221,12 @@ public static class OneVariableFactorization
             //  ------------------------------------------------------------
             //  7. Create FactorProduct result.
             //  ------------------------------------------------------------
-            FactorProduct product2 =
+            FactorProduct factorProduct =
                 new FactorProduct();
 
             if (!overallConstant.Equals(Rational.One))
             {
-                product2.Add(
+                factorProduct.Add(
                     new AlgebraicFactor(
                         new Monomial(overallConstant),
                         1));
@@ -234,7 +234,7 @@ public static class OneVariableFactorization
             foreach ((OneVariablePolynomial factor, int multiplicity)
          in primitiveFactors)
             {
-                product2.Add(
+                factorProduct.Add(
                     new AlgebraicFactor(
                         PolynomialTools.ToMultiVariablePolynomial(factor, variable),
                         multiplicity
@@ -242,7 +242,7 @@ public static class OneVariableFactorization
                         );
             }
 
-            result = product2;
+            result = factorProduct;
 
             return true;
         }
@@ -255,9 +255,9 @@ public static class OneVariableFactorization
     }
 
     /// <summary>
-    /// Looks for (x^2 + leading2·x + leading1)(x^2 + leading3·x + constant1). The x^4 coefficient
-    /// of the product is always 1 and is never compared, so the input must be monic. For x^4 + 4,
-    /// leading1 = 2 gives x^2 + 2x + 2 and x^2 - 2x + 2.
+    /// Looks for (x^2 + firstLinear·x + firstConstant)(x^2 + secondLinear·x + secondConstant). The
+    /// x^4 coefficient of the product is always 1 and is never compared, so the input must be
+    /// monic. For x^4 + 4, firstConstant = 2 gives x^2 + 2x + 2 and x^2 - 2x + 2.
     /// </summary>
     public static bool TryFactorIntoQuadratics(OneVariablePolynomial polynomial, out OneVariablePolynomial? quadratic1, out OneVariablePolynomial?  quadratic2)
     {
@@ -276,45 +276,45 @@ public static class OneVariableFactorization
         Rational a0 = polynomial[0];
 
         //Candidates for the constant term of the first quadratic
-        List<Rational> leadingCandidates =
+        List<Rational> constantCandidates =
             FindRationalCandidates(a0, a4);
 
-        foreach (Rational leading1 in leadingCandidates)
+        foreach (Rational firstConstant in constantCandidates)
         {
-            if (leading1.IsZero)
+            if (firstConstant.IsZero)
                 continue;
 
             // Makes the two constant terms multiply to a0.
-            Rational constant1 = a0 / leading1;
+            Rational secondConstant = a0 / firstConstant;
 
-            // leading2 and leading3 must sum to a3 and multiply to a2 - leading1 - constant1, so
-            // they are the roots of t^2 - a3·t + numeratorA2. For x^4 + 4 this gives -4, a
-            // discriminant of 16, and the roots 2 and -2.
-            Rational numeratorA2 =
-                a2 - leading1 - constant1;
+            // firstLinear and secondLinear must sum to a3 and multiply to a2 - firstConstant -
+            // secondConstant, so they are the roots of t^2 - a3·t + linearProduct. For x^4 + 4
+            // this gives -4, a discriminant of 16, and the roots 2 and -2.
+            Rational linearProduct =
+                a2 - firstConstant - secondConstant;
 
             Rational discriminant = a3 * a3 -
-                new Rational(4) * numeratorA2;
+                new Rational(4) * linearProduct;
 
             if (discriminant < Rational.Zero)
                 continue;
-            Rational? discriminant2 = Radical.Sqrt(discriminant) as Rational;
-            if (discriminant2 == null)
+            Rational? sqrtDiscriminant = Radical.Sqrt(discriminant) as Rational;
+            if (sqrtDiscriminant == null)
             {
                 continue;   //  Not a rational square.
             }
 
-            Rational leading2 = (a3 + discriminant2) / new Rational(2);
-            Rational leading3 = (a3 - discriminant2) / new Rational(2);
+            Rational firstLinear = (a3 + sqrtDiscriminant) / new Rational(2);
+            Rational secondLinear = (a3 - sqrtDiscriminant) / new Rational(2);
 
             // The x^3, x^2 and constant coefficients hold by construction, so only a1 is left to
             // check, trying both orderings of the pair.
-            if (leading2 * constant1 + leading1 * leading3 != a1)
+            if (firstLinear * secondConstant + firstConstant * secondLinear != a1)
             {
-                leading2 = (a3 - discriminant2) / new Rational(2);
-                leading3 = (a3 + discriminant2) / new Rational(2);
+                firstLinear = (a3 - sqrtDiscriminant) / new Rational(2);
+                secondLinear = (a3 + sqrtDiscriminant) / new Rational(2);
 
-                if (leading2 * constant1 + leading1 * leading3 != a1)
+                if (firstLinear * secondConstant + firstConstant * secondLinear != a1)
                     continue;
             }
 
@@ -323,8 +323,8 @@ public static class OneVariableFactorization
                 new OneVariablePolynomial(
                     new Rational[]
                     {
-                    leading1,
-                    leading2,
+                    firstConstant,
+                    firstLinear,
                     Rational.One
                     });
 
@@ -332,8 +332,8 @@ public static class OneVariableFactorization
                 new OneVariablePolynomial(
                     new Rational[]
                     {
-                    constant1,
-                    leading3,
+                    secondConstant,
+                    secondLinear,
                     Rational.One
                     });
 

@@ -96,23 +96,23 @@ namespace PolynomialFactorization
                     else negativeTerms.Add(terms[i]);
                 }
 
-                MultiVariablePolynomial positivePart;
+                MultiVariablePolynomial positiveRoot;
                 // The positive group must be a polynomial square with a non-empty root. An empty
                 // root would leave a single bracket.
-                if (!TryPolynomialSquareRoot(new MultiVariablePolynomial(positiveTerms), out positivePart)
-                    || positivePart.Terms.Count == 0) continue;
+                if (!TryPolynomialSquareRoot(new MultiVariablePolynomial(positiveTerms), out positiveRoot)
+                    || positiveRoot.Terms.Count == 0) continue;
 
                 // 빼는 쪽 항을 양수로 보아 제곱근을 구한다.
                 MultiVariablePolynomial negativeMagnitude =
                     MultiVariablePolynomial.Negate(new MultiVariablePolynomial(negativeTerms));
-                MultiVariablePolynomial negativePart;
-                if (!TryPolynomialSquareRoot(negativeMagnitude, out negativePart)
-                    || negativePart.Terms.Count == 0) continue;
+                MultiVariablePolynomial negativeRoot;
+                if (!TryPolynomialSquareRoot(negativeMagnitude, out negativeRoot)
+                    || negativeRoot.Terms.Count == 0) continue;
 
                 MultiVariablePolynomial difference =
-                    MultiVariablePolynomial.Subtract(positivePart, negativePart);
+                    MultiVariablePolynomial.Subtract(positiveRoot, negativeRoot);
                 MultiVariablePolynomial sum =
-                    MultiVariablePolynomial.Add(positivePart, negativePart);
+                    MultiVariablePolynomial.Add(positiveRoot, negativeRoot);
                 // If W1 + W2 or W1 - W2 cancels to nothing, the split would contain a zero factor,
                 // so it is skipped.
                 if (difference.Terms.Count == 0 || sum.Terms.Count == 0) continue;
@@ -122,7 +122,7 @@ namespace PolynomialFactorization
                         MultiVariablePolynomial.Multiply(difference, sum), polynomial)) continue;
 
                 // The note shows the W1² - W2² form as the intermediate line for this step.
-                SetStepNote(SquareLatex(positivePart, 2) + "-" + SquareLatex(negativePart, 2));
+                SetStepNote(SquareLatex(positiveRoot, 2) + "-" + SquareLatex(negativeRoot, 2));
                 result = new FactorProduct(FactorOf(difference), FactorOf(sum));
                 return true;
             }
@@ -153,10 +153,10 @@ namespace PolynomialFactorization
                     if (terms[i].Coefficient <= Rational.Zero || terms[j].Coefficient <= Rational.Zero)
                         continue;
 
-                    Monomial bSquare;
-                    Monomial aSquare;
-                    if (!TryMonomialRoot(terms[i], 2, out bSquare) ||
-                        !TryMonomialRoot(terms[j], 2, out aSquare)) continue;
+                    Monomial bRoot;
+                    Monomial aRoot;
+                    if (!TryMonomialRoot(terms[i], 2, out bRoot) ||
+                        !TryMonomialRoot(terms[j], 2, out aRoot)) continue;
 
                     MultiVariablePolynomial rest = new MultiVariablePolynomial();
                     if (terms.Count == 3)
@@ -171,7 +171,7 @@ namespace PolynomialFactorization
                     // must be -d², so its negation has to have a square root. For x⁴ + 4: the
                     // roots are x² and 2, 2ab = 4x², the leftover is -4x², d = 2x, giving (x² + 2
                     // - 2x)(x² + 2 + 2x).
-                    Monomial cross = bSquare.Multiply(aSquare);
+                    Monomial cross = bRoot.Multiply(aRoot);
                     Monomial doubleCross = cross.WithCoefficient(cross.Coefficient * new Rational(2));
                     // A sign of +1 builds (b + a)² and subtracts 2ab. A sign of -1 builds (b - a)²
                     // and adds 2ab back. For x⁴ + x² + 1 with roots x² and 1, the +1 branch leaves
@@ -192,8 +192,8 @@ namespace PolynomialFactorization
 
                         // 만든 제곱의 밑과 d 로 두 인수를 만든다.
                         MultiVariablePolynomial baseSquare = sign > 0
-                            ? new MultiVariablePolynomial(new[] { bSquare, aSquare })
-                            : new MultiVariablePolynomial(new[] { bSquare, aSquare.Negate() });
+                            ? new MultiVariablePolynomial(new[] { bRoot, aRoot })
+                            : new MultiVariablePolynomial(new[] { bRoot, aRoot.Negate() });
                         MultiVariablePolynomial difference =
                             MultiVariablePolynomial.Subtract(baseSquare, d);
                         MultiVariablePolynomial sum =
@@ -369,13 +369,13 @@ namespace PolynomialFactorization
             {
                 // Lines are collected in a fresh list, so an unsuccessful substitution leaves the
                 // expansion lines kept for the final fallback untouched.
-                var lines2 = new List<SolutionLine>
+                var retryLines = new List<SolutionLine>
                 {
                     new SolutionLine(original.Latex, "", ""),
                 };
-                FactorProduct product2;
-                if (TrySubstitutionPath(original, analysis, lines2, attempts, out product2))
-                    return new FactorizationOutcome(original, lines2, product2, true, attempts,
+                FactorProduct retryProduct;
+                if (TrySubstitutionPath(original, analysis, retryLines, attempts, out retryProduct))
+                    return new FactorizationOutcome(original, retryLines, retryProduct, true, attempts,
                         "전개 후에는 분해되지 않아 괄호 묶음 치환으로 풀었습니다. " + shapeNote);
             }
 
@@ -812,7 +812,7 @@ namespace PolynomialFactorization
 
             // The original node is returned when nothing changed. This keeps the parent's Equals
             // check reporting "unchanged".
-            return changed.Any(c => c) ? BuildSum(replaced) : (ExprNode)sum;
+            return changed.Any(c => c) ? BuildSum(replaced) : sum;
         }
 
         private static void FlattenSum(
@@ -843,7 +843,7 @@ namespace PolynomialFactorization
             // The list must hold at least one term. A leading negative sign becomes a NegateNode,
             // and later ones become subtractions.
             ExprNode result = terms[0].Sign < 0
-                ? (ExprNode)new NegateNode(terms[0].Node)
+                ? new NegateNode(terms[0].Node)
                 : terms[0].Node;
             for (int i = 1; i < terms.Count; i++)
                 result = new SumNode(result, terms[i].Node, terms[i].Sign < 0);
@@ -1072,17 +1072,17 @@ namespace PolynomialFactorization
             foreach (KeyValuePair<string, int> power in first.Powers)
             {
                 string name = power.Key;
-                int minOtherwise = power.Value;
+                int minExponent = power.Value;
                 foreach (Monomial term in terms.Skip(1))
                 {
-                    int lowerOtherwise = term.Powers.TryGetValue(name, out int value) ? value : 0;
-                    minOtherwise = Math.Min(minOtherwise, lowerOtherwise);
+                    int termExponent = term.Powers.TryGetValue(name, out int value) ? value : 0;
+                    minExponent = Math.Min(minExponent, termExponent);
                 }
 
-                Symbolics value_ = first.Variables.TryGetValue(name, out Symbolics v) ? v : null;
-                if (minOtherwise > 0 && value_ != null)
+                Symbolics variable = first.Variables.TryGetValue(name, out Symbolics v) ? v : null;
+                if (minExponent > 0 && variable != null)
                 {
-                    picked.Add((value_, minOtherwise));
+                    picked.Add((variable, minExponent));
                 }
             }
 
@@ -1152,8 +1152,8 @@ namespace PolynomialFactorization
 
                 // The exponent is divided by rootDegree, and a zero result is left out. 4x²y⁴
                 // gives 2xy².
-                int half = power.Value / rootDegree;
-                if (half != 0) rootPowers.Add((variable, half));
+                int rootExponent = power.Value / rootDegree;
+                if (rootExponent != 0) rootPowers.Add((variable, rootExponent));
             }
 
             root = new Monomial(coefficientRoot, rootPowers.ToArray());
@@ -1182,12 +1182,12 @@ namespace PolynomialFactorization
                 return false;
             }
 
-            // Despite the names, difference is left + right and sum is left - right. Their product
-            // is left² - right². For 9x² - 4 the result is (3x + 2)(3x - 2).
-            var difference = new MultiVariablePolynomial(left, right);
-            var sum = new MultiVariablePolynomial(left, right.Negate());
+            // The product of sum and difference is left² - right². For 9x² - 4 the result is
+            // (3x + 2)(3x - 2).
+            var sum = new MultiVariablePolynomial(left, right);
+            var difference = new MultiVariablePolynomial(left, right.Negate());
             if (!PolynomialTools.Equivalent(
-                MultiVariablePolynomial.Multiply(difference, sum), polynomial))
+                MultiVariablePolynomial.Multiply(sum, difference), polynomial))
             {
                 return false;
             }
@@ -1195,8 +1195,8 @@ namespace PolynomialFactorization
             // The note shows the a² - b² form used for the intermediate line.
             SetStepNote(PowerLatex(left, 2) + "-" + PowerLatex(right, 2));
             result = new FactorProduct(
-                new AlgebraicFactor(difference, 1),
-                new AlgebraicFactor(sum, 1));
+                new AlgebraicFactor(sum, 1),
+                new AlgebraicFactor(difference, 1));
             return true;
         }
 
@@ -1215,9 +1215,9 @@ namespace PolynomialFactorization
                 {
                     // The three indices add up to 3, so this picks the remaining term as the cross
                     // term.
-                    int linearIndex = 3 - firstIndex - secondIndex;
-                    if (linearIndex < 0 || linearIndex > 2 ||
-                        linearIndex == firstIndex || linearIndex == secondIndex)
+                    int crossIndex = 3 - firstIndex - secondIndex;
+                    if (crossIndex < 0 || crossIndex > 2 ||
+                        crossIndex == firstIndex || crossIndex == secondIndex)
                     {
                         continue;
                     }
@@ -1234,21 +1234,21 @@ namespace PolynomialFactorization
                     // x and 3 give 6x, so the result is (x + 3)².
                     Monomial cross = left.Multiply(right).WithCoefficient(
                         left.Multiply(right).Coefficient * new Rational(2));
-                    var base_ = new MultiVariablePolynomial(left, right);
-                    if (terms[linearIndex].Equals(cross) &&
+                    var positiveBase = new MultiVariablePolynomial(left, right);
+                    if (terms[crossIndex].Equals(cross) &&
                         PolynomialTools.Equivalent(
-                            MultiVariablePolynomial.Multiply(base_, base_), polynomial))
+                            MultiVariablePolynomial.Multiply(positiveBase, positiveBase), polynomial))
                     {
                         SetStepNote(PowerLatex(left, 2) + "+2\\cdot " + AtomLatex(left) + DotLatex
                                      + AtomLatex(right) + "+" + PowerLatex(right, 2));
-                        result = new FactorProduct(new AlgebraicFactor(base_, 2));
+                        result = new FactorProduct(new AlgebraicFactor(positiveBase, 2));
                         return true;
                     }
 
                     // The same pair of squares with a negative cross term gives (left - right)².
                     // x² - 6x + 9 becomes (x - 3)².
                     var negativeBase = new MultiVariablePolynomial(left, right.Negate());
-                    if (terms[linearIndex].Equals(cross.Negate()) &&
+                    if (terms[crossIndex].Equals(cross.Negate()) &&
                         PolynomialTools.Equivalent(
                             MultiVariablePolynomial.Multiply(negativeBase, negativeBase), polynomial))
                     {
@@ -1403,19 +1403,18 @@ namespace PolynomialFactorization
             if (!Rational.TryRationalSquareRoot(discriminant, out s))
                 return false;
 
-            // Despite its name, half holds 2, the divisor for (b2 ± s)/2.
-            Rational half = new Rational(2);
+            Rational two = new Rational(2);
             // For x⁴ - 5x² + 4: b2 = -5 and c2 = 4, the discriminant is 9 and s = 3, giving the
             // factors x² - 1 and x² - 4.
-            Rational squareOfFirst = (b2 + s) / half;
-            Rational squareOfSecond = (b2 - s) / half;
+            Rational firstConstant = (b2 + s) / two;
+            Rational secondConstant = (b2 - s) / two;
 
             var firstBase = new MultiVariablePolynomial(
                 new Monomial(Rational.One, (x, 2)),
-                new Monomial(squareOfFirst));
+                new Monomial(firstConstant));
             var secondBase = new MultiVariablePolynomial(
                 new Monomial(Rational.One, (x, 2)),
-                new Monomial(squareOfSecond));
+                new Monomial(secondConstant));
             // The leading coefficient a is multiplied back in before comparing with the input.
             MultiVariablePolynomial rebuilt = MultiVariablePolynomial.Multiply(
                 new MultiVariablePolynomial(new Monomial(a)),
@@ -2359,27 +2358,27 @@ namespace PolynomialFactorization
             // The placeholder name is chosen so it does not clash with any letter already in the
             // polynomial.
             var w = new Symbolics(PickPlaceholderName(polynomial));
-            Symbolics outer = polynomial.Terms.First(t => t.Variables.ContainsKey(name))
+            Symbolics collectedVariable = polynomial.Terms.First(t => t.Variables.ContainsKey(name))
                                          .Variables[name];
 
             var rebuilt = new MultiVariablePolynomial();
             bool hasBlock = false;
             foreach (CoefficientInfo info in infos)
             {
-                int counter = 0;
+                int blockExponent = 0;
                 foreach ((MultiVariablePolynomial candidate, int count) in info.Blocks)
                 {
                     // Every block in every coefficient must be this same block, or the
                     // substitution would leave other polynomial blocks behind.
                     if (!PolynomialTools.Equivalent(candidate, block)) return false;
-                    counter += count;
+                    blockExponent += count;
                 }
-                if (counter > 0) hasBlock = true;
+                if (blockExponent > 0) hasBlock = true;
 
                 // Each coefficient's block powers become a power of w, multiplied by its monomial
                 // part and the collected letter's power.
                 rebuilt.AddTerm(info.Mono.Multiply(new Monomial(
-                    Rational.One, (outer, info.Power), (w, counter))));
+                    Rational.One, (collectedVariable, info.Power), (w, blockExponent))));
             }
             // The substitution has to be used somewhere and has to reduce the term count to be
             // worth showing.
@@ -2878,9 +2877,9 @@ namespace PolynomialFactorization
 
             // Without brackets, the expansion line is left out when the written terms already
             // match the expanded count in non-increasing degree order.
-            bool setUpOrder = original.AsWritten.TermCount == expanded.Terms.Count
+            bool alreadyInOrder = original.AsWritten.TermCount == expanded.Terms.Count
                               && IsNonIncreasing(original.AsWritten.TermDegrees);
-            if (!setUpOrder)
+            if (!alreadyInOrder)
                 AddLineIfNew(lines, polynomialLatex, string.Empty);
         }
 
