@@ -220,9 +220,7 @@ namespace PolynomialEquation
                 // yields one entry.
                 foreach (var tuple in rationalRoots)
                 {
-                    var r = tuple.Root;
-                    var m = tuple.Multiplicity;
-                    list.Add(r);
+                    list.Add(tuple.Root);
                 }
                 return list;
             }
@@ -293,9 +291,7 @@ namespace PolynomialEquation
 
                 foreach (var tuple in rationalRoots)
                 {
-                    var r = tuple.Root;
-                    var m = tuple.Multiplicity;
-                    result.Add(r);
+                    result.Add(tuple.Root);
                 }
 
                 result.AddRange(quadRoots);
@@ -311,9 +307,7 @@ namespace PolynomialEquation
 
                 foreach (var tuple in rationalRoots)
                 {
-                    var r = tuple.Root;
-                    var m = tuple.Multiplicity;
-                    result.Add(r);
+                    result.Add(tuple.Root);
                 }
 
                 return result;

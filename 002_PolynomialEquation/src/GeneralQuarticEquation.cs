@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Numerics;
 using System.Windows.Controls;
-using System.Windows.Media;
 using NumberSystem;
 using Polynomial;
 
@@ -309,8 +308,7 @@ namespace PolynomialEquation
 
             string a = A.ToLaTeX();
             string alpha = Alpha.ToLaTeX();
-            string beta = (2 * Beta).ToLaTeX();
-            string gamma = Gamma.ToLaTeX();
+            string twoBeta = (2 * Beta).ToLaTeX();
             string rootOfCube = ResolventRootLaTeX();
 
             // This is the LaTeX for sqrt(alpha + 2m), where m is the chosen resolvent root.
@@ -320,10 +318,10 @@ namespace PolynomialEquation
                 + "}";
 
             string root1 =
-                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}+\\frac{{{beta}}}{{{p}}})}}";
+                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}+\\frac{{{twoBeta}}}{{{p}}})}}";
 
             string root2 =
-                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}-\\frac{{{beta}}}{{{p}}})}}";
+                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}-\\frac{{{twoBeta}}}{{{p}}})}}";
 
             string shift =
                 (-A / new Rational(4)).ToLaTeX();
@@ -448,30 +446,30 @@ namespace PolynomialEquation
             // + iy uses x^2 = (|w|+u)/2 and y^2 = (|w|-u)/2.
             INumberSystem sqrtDiscSys = Radical.Sqrt(d1);
 
-            INumberSystem negAlphaOver2 = Alpha.Negate() / new Rational(2);
+            INumberSystem u = Alpha.Negate() / new Rational(2);
 
-            INumberSystem sin3Theta_real = new NumberProduct(new Rational(1, 2), sqrtDiscSys).Simplify();
+            INumberSystem v = new NumberProduct(new Rational(1, 2), sqrtDiscSys).Simplify();
             // A zero imaginary part throws instead of continuing.
-            if (sin3Theta_real.IsZero)
+            if (v.IsZero)
                 throw new InvalidOperationException("복소 쌍이차식의 허수부를 계산할 수 없습니다.");
 
-            INumberSystem nazp2_sq = new NumberProduct(negAlphaOver2, negAlphaOver2).Simplify();
-            INumberSystem s3tr_sq = new NumberProduct(sin3Theta_real, sin3Theta_real).Simplify();
-            INumberSystem z3_sq = new NumberSum(nazp2_sq, s3tr_sq).Simplify();
-            if (z3_sq is NumberSum z3NS) z3_sq = z3NS.GetSingleTerm();
+            INumberSystem uSquared = new NumberProduct(u, u).Simplify();
+            INumberSystem vSquared = new NumberProduct(v, v).Simplify();
+            INumberSystem modulusSquared = new NumberSum(uSquared, vSquared).Simplify();
+            if (modulusSquared is NumberSum modulusSum) modulusSquared = modulusSum.GetSingleTerm();
 
-            // z3 is |w| = sqrt(u^2 + v^2). Example: x^4 + 1 gives u=0, v=1 and z3=1, so x = y =
-            // sqrt(1/2).
-            INumberSystem z3 = SquareRootExpression.Sqrt(z3_sq);
+            // modulus is |w| = sqrt(u^2 + v^2). Example: x^4 + 1 gives u=0, v=1 and modulus=1, so
+            // x = y = sqrt(1/2).
+            INumberSystem modulus = SquareRootExpression.Sqrt(modulusSquared);
 
-            INumberSystem math_x_raw = new NumberProduct(new Rational(1, 2), new NumberSum(z3, negAlphaOver2).Simplify()).Simplify();
-            if (math_x_raw is NumberSum nsX) math_x_raw = nsX.GetSingleTerm();
+            INumberSystem xSquared = new NumberProduct(new Rational(1, 2), new NumberSum(modulus, u).Simplify()).Simplify();
+            if (xSquared is NumberSum nsX) xSquared = nsX.GetSingleTerm();
 
-            INumberSystem math_y_raw = new NumberProduct(new Rational(1, 2), new NumberSum(z3, negAlphaOver2.Negate()).Simplify()).Simplify();
-            if (math_y_raw is NumberSum nsY) math_y_raw = nsY.GetSingleTerm();
+            INumberSystem ySquared = new NumberProduct(new Rational(1, 2), new NumberSum(modulus, u.Negate()).Simplify()).Simplify();
+            if (ySquared is NumberSum nsY) ySquared = nsY.GetSingleTerm();
 
-            INumberSystem xVal = SquareRootExpression.Sqrt(math_x_raw);
-            INumberSystem yVal = SquareRootExpression.Sqrt(math_y_raw);
+            INumberSystem xVal = SquareRootExpression.Sqrt(xSquared);
+            INumberSystem yVal = SquareRootExpression.Sqrt(ySquared);
 
             string sqrtX = xVal.ToLaTeX();
             string sqrtY = yVal.ToLaTeX();
@@ -541,9 +539,9 @@ namespace PolynomialEquation
                     // the exact cubic root.
                     if (Math.Abs(z.Imaginary) < 1e-10)
                     {
-                        double m = 2 * z.Real + Alpha.ToDouble();
+                        double alphaPlusTwoM = 2 * z.Real + Alpha.ToDouble();
 
-                        if (m > 0)
+                        if (alphaPlusTwoM > 0)
                             return root.ToLaTeX();
                     }
                 }
@@ -608,7 +606,7 @@ namespace PolynomialEquation
                 ToLaTeX(),
                 fontSize,
                 padding,
-                (Brush)null);
+                null);
         }
 
         /// <summary>
@@ -677,7 +675,7 @@ namespace PolynomialEquation
                 // p and q are rational only when this discriminant is a nonnegative perfect
                 // square.
                 Rational discriminant =
-                    b * b - (Rational)4 * m;
+                    b * b - 4 * m;
 
                 if (discriminant < Rational.Zero)
                     continue;
