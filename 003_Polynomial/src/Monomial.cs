@@ -245,8 +245,7 @@ namespace Polynomial
             if (value == 0.0 && power < 0)
                 throw new DivideByZeroException("0의 음수 거듭제곱은 정의되지 않습니다.");
 
-            var valueRational = new Rational(value);
-            return Substitute(variableName, valueRational);
+            return Substitute(variableName, new Rational(value));
         }
 
         /// <summary>
@@ -514,8 +513,7 @@ namespace Polynomial
                     factors.Add(new Power(variable, power));
             }
 
-            INumberSystem result = new NumberProduct(factors).Simplify();
-            return result;
+            return new NumberProduct(factors).Simplify();
         }
 
         public static Monomial operator *(Monomial a, Monomial b)

@@ -27,8 +27,7 @@ namespace Polynomial
     {
         public static Monomial Parse(string text)
         {
-            Monomial ret = ParseExtended(text);
-            return ret;
+            return ParseExtended(text);
         }
 
         public static bool TryParse(string text, out Monomial monomial)
@@ -73,7 +72,7 @@ namespace Polynomial
                 numerator = BigInteger.Parse(source[start..pos], CultureInfo.InvariantCulture);
                 if (pos < source.Length && source[pos] == '/')
                 {
-                    int slash = pos++;
+                    pos++;
                     int dstart = pos;
                     while (pos < source.Length && char.IsDigit(source[pos])) pos++;
                     if (dstart == pos) throw new FormatException("계수의 분모가 없습니다.");

@@ -13,7 +13,7 @@ namespace Polynomial
     public sealed class MultiVariablePolynomial
     {
         // ---------------------------------------------
-        // [1] Fields, Properties, and Constructors
+        // Fields, Properties, and Constructors
         // ---------------------------------------------
 
         private const int MaxExpressionExponent = 24;

@@ -66,9 +66,7 @@ public static class MultiVariablePolynomialParser
             .OrderByDescending(t => t.Degree)
             .ToList();
 
-        MultiVariablePolynomial result = new(combined);
-
-        return result;
+        return new MultiVariablePolynomial(combined);
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Numerics;
 using System.Text;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace Polynomial
 {
@@ -371,10 +370,10 @@ namespace Polynomial
             {
                 foreach (int q in qDivisors)
                 {
-                    Rational candidatePos = new Rational(p, q);
+                    Rational candidate = new Rational(p, q);
 
-                    if (seen.Add(candidatePos))
-                        yield return candidatePos;
+                    if (seen.Add(candidate))
+                        yield return candidate;
                 }
             }
         }
@@ -416,7 +415,7 @@ namespace Polynomial
                     break;
 
                 Rational r = foundRoot;
-                // 2. Setup divisor (x - r)
+                // Setup divisor (x - r)
                 // The divisor's coefficients are [-r, 1] (since x - r = 1*x + (-r))
                 OneVariablePolynomial divisor = new OneVariablePolynomial(-r, Rational.One);
 
@@ -424,7 +423,7 @@ namespace Polynomial
                 // multiplicity is at least 1. For (x - 1)^2 (x + 2), root 1 gives 2.
                 int multiplicity = 0;
 
-                // 3. Synthetic/Polynomial Division
+                // Synthetic/Polynomial Division
                 while (p.Degree > 0)
                 {
                     var (quotient, remainder) = Divide(p, divisor);
@@ -608,6 +607,6 @@ namespace Polynomial
         /// Renders the full ToLaTeX output, including any "Name=" prefix.
         /// </summary>
         public Canvas ToCanvas(double fontSize = 24.0, double padding = 4.0)
-            => LaTexRenderer.Render(ToLaTeX(), fontSize, padding, (Brush)null);
+            => LaTexRenderer.Render(ToLaTeX(), fontSize, padding);
     }
 }

@@ -190,11 +190,11 @@ namespace Polynomial
             }
 
             // (x-(p+q√r))(x-(p-q√r)) = x² - 2px + (p² - q²r)
-            Rational sum2  = new Rational(2) * p;   // 합 = 2p
+            Rational sum   = new Rational(2) * p;   // 합 = 2p
             Rational prod  = p * p - q * q * r;       // 곱 = p² - q²r
 
             return new OneVariablePolynomial(
-                new Rational[] { prod, sum2.Negate(), Rational.One }) * leadingCoefficient;
+                new Rational[] { prod, sum.Negate(), Rational.One }) * leadingCoefficient;
         }
 
         public static OneVariablePolynomial MakeCubicEquationFromConjugateRealRoots(

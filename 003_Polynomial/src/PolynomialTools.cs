@@ -105,11 +105,11 @@ namespace Polynomial
             }
             // With no terms there is no degree to size the array from, so the conversion fails.
             if (coeffMap.Count == 0) return false;
-            int residue = coeffMap.Keys.Max();
-            var coeffs = new Rational[residue + 1];
-            for (int i = 0; i <= residue; i++)
+            int degree = coeffMap.Keys.Max();
+            var coeffs = new Rational[degree + 1];
+            for (int i = 0; i <= degree; i++)
             {
-                coeffs[i] = coeffMap.TryGetValue(i, out var y) ? y : Rational.Zero;
+                coeffs[i] = coeffMap.TryGetValue(i, out var coefficient) ? coefficient : Rational.Zero;
             }
             result = new OneVariablePolynomial(x.Name, null, coeffs);
             return true;

@@ -121,10 +121,10 @@ namespace Polynomial
         public static RealPolynomial Add(RealPolynomial a, RealPolynomial b)
         {
             EnsureSameVariable(a, b);
-            int degree = Math.Max(a._coefficients.Count, b._coefficients.Count);
-            INumberSystem[] result = new INumberSystem[degree];
+            int length = Math.Max(a._coefficients.Count, b._coefficients.Count);
+            INumberSystem[] result = new INumberSystem[length];
 
-            for (int i = 0; i < degree; i++)
+            for (int i = 0; i < length; i++)
             {
                 result[i] = AddCoefficient(a[i], b[i]);
             }
@@ -135,10 +135,10 @@ namespace Polynomial
         public static RealPolynomial Subtract(RealPolynomial a, RealPolynomial b)
         {
             EnsureSameVariable(a, b);
-            int degree = Math.Max(a._coefficients.Count, b._coefficients.Count);
-            INumberSystem[] result = new INumberSystem[degree];
+            int length = Math.Max(a._coefficients.Count, b._coefficients.Count);
+            INumberSystem[] result = new INumberSystem[length];
 
-            for (int i = 0; i < degree; i++)
+            for (int i = 0; i < length; i++)
                 result[i] = SubtractCoefficient(a[i], b[i]);
 
             return new RealPolynomial(a.Variable, result);
