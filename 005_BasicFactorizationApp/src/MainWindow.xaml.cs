@@ -45,9 +45,9 @@ namespace BasicFactorizationApp
 
             // A segment's Tag holds the MathBox that owns it. A focused segment outside InputBox
             // is ignored.
-            if (MathEditorState.FocusedSegment is { Tag: MathBox owned } focused
+            if (MathEditorState.FocusedSegment is { Tag: MathBox focusedBox } focused
                 && InputBox.IsAncestorOf(focused))
-                return (owned, focused);
+                return (focusedBox, focused);
 
             var segment = InputBox.LastSegment();
             // With no usable focus, the caret moves to the end of the last segment, so button
@@ -273,7 +273,7 @@ namespace BasicFactorizationApp
                         Text = line.Note,
                         Foreground = Brushes.DimGray,
                         FontSize = 13,
-                        Margin = new Thickness(string.IsNullOrEmpty(line.SideLatex) ? 28 : 8, 0, 0, 0),
+                        Margin = new Thickness(string.IsNullOrEmpty(line.SideLatex) ? ResultFontSize : 8, 0, 0, 0),
                         VerticalAlignment = VerticalAlignment.Center
                     });
                 }

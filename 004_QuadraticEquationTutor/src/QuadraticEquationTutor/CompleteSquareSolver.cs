@@ -117,7 +117,7 @@ public static class CompleteSquareSolver
         {
             // 우변이 유리제곱수 → 제곱근이 유리수입니다 (근의 공식 미사용)
             Rational t = new Rational(s) / new Rational(den);
-            Add($"{XPlus(v, half)}=\\pm {t.ToLaTeX()}", "양변의 제곱근을 취한다 (제곱해서 같아지는 수는 ± 두 개)", ref steps, ref lastLatex);
+            Add($"{XPlus(v, half)}={PlusMinusLatex}{t.ToLaTeX()}", "양변의 제곱근을 취한다 (제곱해서 같아지는 수는 ± 두 개)", ref steps, ref lastLatex);
             if (!half.IsZero)
                 Add($"{v}={r.ToLaTeX()}{PlusMinusLatex}{t.ToLaTeX()}", "상수를 우변으로 이항한다", ref steps, ref lastLatex);
             // The smaller-or-equal root r − t is listed first.
@@ -132,7 +132,7 @@ public static class CompleteSquareSolver
             //   x + p/2 = ±√(rhs)  →  x = −p/2 ± √(rhs)
             INumberSystem rootSq = Radical.FromRational(2, rhs.Abs());
             string sqrtLatex = rootSq.ToLaTeX();
-            Add($"{XPlus(v, half)}=\\pm {sqrtLatex}", "양변의 제곱근을 취한다 (제곱해서 같아지는 수는 ± 두 개)", ref steps, ref lastLatex);
+            Add($"{XPlus(v, half)}={PlusMinusLatex}{sqrtLatex}", "양변의 제곱근을 취한다 (제곱해서 같아지는 수는 ± 두 개)", ref steps, ref lastLatex);
             if (half.IsZero)
                 return new CompleteSquareSolution(steps, lastLatex, null);
             NumberSum x1 = new NumberSum(r, rootSq);

@@ -32,7 +32,7 @@ public static class LatexUtil
         // Every sign between two terms becomes \pm, e.g. "b-\sqrt{d}" gives "b \pm \sqrt{d}"; a
         // leading sign is kept.
         // The terms on either side are only looked at, so "a+b-c" gives "a \pm b \pm c".
-        string pattern1 = @"(?<=[\w\}\]])\s*[\+\-]\s*(?=[\w\{\\\[])";
-        return Regex.Replace(latexStr, pattern1, " \\pm ");
+        string signBetweenTerms = @"(?<=[\w\}\]])\s*[\+\-]\s*(?=[\w\{\\\[])";
+        return Regex.Replace(latexStr, signBetweenTerms, " \\pm ");
     }
 }

@@ -177,7 +177,7 @@ namespace QuadraticEquationTutor
                         Text = line.Note,
                         Foreground = Brushes.DimGray,
                         FontSize = 13,
-                        Margin = new Thickness(string.IsNullOrEmpty(line.SideLatex) ? 28 : 8, 0, 0, 0),
+                        Margin = new Thickness(string.IsNullOrEmpty(line.SideLatex) ? ResultFontSize : 8, 0, 0, 0),
                         VerticalAlignment = VerticalAlignment.Center,
                     });
                 }
@@ -215,7 +215,7 @@ namespace QuadraticEquationTutor
         {
             // The variable comes from the button's Tag ("x" in the layout); a button without a Tag
             // also gives "x".
-            string variable = ((FrameworkElement?)(sender as Button))?.Tag as string ?? "x";
+            string variable = (sender as Button)?.Tag as string ?? "x";
 
             (MathBox box, TextBox target) = GetInsertionPoint();
             // The variable goes in first, then the caret is moved past it so the exponent lands
@@ -323,9 +323,7 @@ namespace QuadraticEquationTutor
 
                 if (CurrentMethod == SolveMethod.Factorization)
                 {
-                    FactorProduct factorization = new FactorProduct();
-                    bool success = PolynomialFactorization.OneVariableFactorization.TryFactor(polynomial, out factorization);
-                    if (!success)
+                    if (!PolynomialFactorization.OneVariableFactorization.TryFactor(polynomial, out FactorProduct factorization))
                     {
                         // When factoring fails, the standard form and the parse steps are still
                         // shown, with no roots. The status is a hint, not an error.

@@ -89,13 +89,13 @@ public static class QuadraticFormulaSolver
                     ? $"{negated}{PM}{reducedSqrt}"
                     : $"{negated}{PM}{reducedRadical.ToLaTeX()}";
                 // When a is 1, the fraction over a is dropped.
-                if (a == (Rational)1) Push($"={numerator}", " ");
+                if (a == Rational.One) Push($"={numerator}", " ");
                 else Push($"=\\frac{{{numerator}}}{{{aLatex}}}", " ");
                 Push($"\\therefore {finalLatex}", "서로 다른 두 실근");
             }
             else if (scaledD == 0)
             {
-                if (a == (Rational)1) Push($"={negated}", " ");
+                if (a == Rational.One) Push($"={negated}", " ");
                 else Push($"=\\frac{{{negated}}}{{{aLatex}}}", " ");
                 Push($"\\therefore {variable}={roots[0].ToLaTeX()}", "서로 같은 두 실근(중근)");
                 // A double root is reported as a single value rather than the two-root form.
@@ -106,7 +106,7 @@ public static class QuadraticFormulaSolver
                 if (isPerfectSquare)
                 {
                     var imag = $"{negated}{PM}{LatexUtil.ImaginaryUnitLatex(reducedSqrt)}";
-                    if (a == (Rational)1)
+                    if (a == Rational.One)
                     {
                         Push($"={imag}", " ");
                         // Only here is the answer replaced by the ± imaginary form; the other
@@ -118,7 +118,7 @@ public static class QuadraticFormulaSolver
                 else
                 {
                     var imag = $"{negated}{PM}{reducedRadical.ToLaTeX()}i";
-                    if (a == (Rational)1) Push($"={imag}", " ");
+                    if (a == Rational.One) Push($"={imag}", " ");
                     else Push($"=\\frac{{{imag}}}{{{aLatex}}}", " ");
                 }
                 Push($"\\therefore {finalLatex}", "서로 다른 두 허근");
