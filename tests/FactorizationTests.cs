@@ -5,7 +5,7 @@ namespace Tests
 {
     public class FactorizationTests
     {
-        // The same calls as Factor_Click in 005_BasicFactorizationApp/src/MainWindow.xaml.cs.
+        // The same calls as Factor_Click in BasicFactorizationApp/src/MainWindow.xaml.cs.
         private static FactorizationOutcome Factor(string text) =>
             Factorization.Factor(OriginalExpression.Parse(text));
 

@@ -5,7 +5,7 @@ using QuadraticEquationTutor;
 namespace Tests;
 
 /// <summary>
-/// 004_QuadraticEquationTutor: the calls MainWindow.Solve_Click makes, in its order.
+/// QuadraticEquationTutor: the calls MainWindow.Solve_Click makes, in its order.
 /// </summary>
 public class QuadraticTutorTests
 {
