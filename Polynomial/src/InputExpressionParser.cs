@@ -8,10 +8,10 @@ namespace Polynomial
     /// </summary>
     public sealed class InputExpressionParser
     {
-        private readonly string _s;
+        private readonly string _text;
         private int _pos;
 
-        private InputExpressionParser(string s) => _s = s;
+        private InputExpressionParser(string text) => _text = text;
 
         public static ExprNode Parse(string expression)
         {
@@ -24,15 +24,15 @@ namespace Polynomial
             ExprNode result = parser.ParseSum();
             // ParseSum returns at the first character it cannot continue with, so leftovers such
             // as an unmatched ')' in "x)" are rejected here.
-            if (parser._pos < parser._s.Length)
-                throw parser.Error($"해석할 수 없는 문자 '{parser._s[parser._pos]}'");
+            if (parser._pos < parser._text.Length)
+                throw parser.Error($"해석할 수 없는 문자 '{parser._text[parser._pos]}'");
             return result;
         }
 
         /// <summary>
         /// '\0' marks end of input; ParseAtom reports it as an incomplete expression.
         /// </summary>
-        private char Peek => _pos < _s.Length ? _s[_pos] : '\0';
+        private char Peek => _pos < _text.Length ? _text[_pos] : '\0';
 
         private FormatException Error(string message)
             => new($"수식 오류: {message} (위치 {_pos + 1})");
@@ -166,7 +166,7 @@ namespace Polynomial
                 if (Peek == '.') dot = true;
                 _pos++;
             }
-            string text = _s[start.._pos];
+            string text = _text[start.._pos];
             // A lone dot is rejected, but "5." and ".5" are accepted.
             if (text == ".") throw Error("숫자가 올바르지 않습니다");
             return new NumberNode(text);

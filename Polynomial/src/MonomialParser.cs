@@ -73,10 +73,10 @@ namespace Polynomial
                 if (pos < source.Length && source[pos] == '/')
                 {
                     pos++;
-                    int dstart = pos;
+                    int denominatorStart = pos;
                     while (pos < source.Length && char.IsDigit(source[pos])) pos++;
-                    if (dstart == pos) throw new FormatException("계수의 분모가 없습니다.");
-                    denominator = BigInteger.Parse(source[dstart..pos], CultureInfo.InvariantCulture);
+                    if (denominatorStart == pos) throw new FormatException("계수의 분모가 없습니다.");
+                    denominator = BigInteger.Parse(source[denominatorStart..pos], CultureInfo.InvariantCulture);
                     if (denominator.IsZero) throw new DivideByZeroException("계수의 분모는 0일 수 없습니다.");
                 }
             }

@@ -531,9 +531,9 @@ namespace PolynomialEquation
             {
                 INumberSystem root = cubicRoots[i];
 
-                if (root is GeneralCubicEquation rootCub)
+                if (root is GeneralCubicEquation cubicRoot)
                 {
-                    Complex z = rootCub.ToComplexDouble();
+                    Complex z = cubicRoot.ToComplexDouble();
 
                     // An imaginary part below 1e-10 counts as real, absorbing double rounding of
                     // the exact cubic root.
@@ -557,9 +557,9 @@ namespace PolynomialEquation
             {
                 INumberSystem root = cubicRoots[i];
 
-                if (root is GeneralCubicEquation s)
+                if (root is GeneralCubicEquation cubicRoot)
                 {
-                    if (Math.Abs(s.ToComplexDouble().Imaginary) < 1e-10)
+                    if (Math.Abs(cubicRoot.ToComplexDouble().Imaginary) < 1e-10)
                         return root.ToLaTeX();
                 }
                 else if (root.IsExact)

@@ -1553,12 +1553,12 @@ namespace PolynomialFactorization
             MultiVariablePolynomial first = sum
                 ? new MultiVariablePolynomial(a, b)
                 : new MultiVariablePolynomial(a, b.Negate());
-            Monomial square = a.Multiply(a);
+            Monomial aSquare = a.Multiply(a);
             Monomial cross = a.Multiply(b);
-            Monomial square2 = b.Multiply(b);
+            Monomial bSquare = b.Multiply(b);
             MultiVariablePolynomial second = sum
-                ? new MultiVariablePolynomial(square, cross.Negate(), square2)
-                : new MultiVariablePolynomial(square, cross, square2);
+                ? new MultiVariablePolynomial(aSquare, cross.Negate(), bSquare)
+                : new MultiVariablePolynomial(aSquare, cross, bSquare);
             if (!PolynomialTools.Equivalent(MultiVariablePolynomial.Multiply(first, second), original))
                 return false;
 
