@@ -310,18 +310,20 @@ namespace PolynomialEquation
             string alpha = Alpha.ToLaTeX();
             string twoBeta = (2 * Beta).ToLaTeX();
             string rootOfCube = ResolventRootLaTeX();
+            string twoM = "2(" + rootOfCube + ")";
+            string threeAlphaPlusTwoM = Add((3 * Alpha).ToLaTeX(), twoM);
 
             // This is the LaTeX for sqrt(alpha + 2m), where m is the chosen resolvent root.
             string p =
                 "\\sqrt{"
-                + Add(alpha, "2(" + rootOfCube + ")")
+                + Add(alpha, twoM)
                 + "}";
 
             string root1 =
-                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}+\\frac{{{twoBeta}}}{{{p}}})}}";
+                $"\\sqrt{{-({threeAlphaPlusTwoM}+\\frac{{{twoBeta}}}{{{p}}})}}";
 
             string root2 =
-                $"\\sqrt{{-({Add((3 * Alpha).ToLaTeX(), "2(" + rootOfCube + ")")}-\\frac{{{twoBeta}}}{{{p}}})}}";
+                $"\\sqrt{{-({threeAlphaPlusTwoM}-\\frac{{{twoBeta}}}{{{p}}})}}";
 
             string shift =
                 (-A / new Rational(4)).ToLaTeX();
